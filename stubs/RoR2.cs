@@ -30,6 +30,7 @@ namespace RoR2
         {
             available = true;
             onAvailable?.Invoke();
+            onAvailable = null;
         }
     }
 
