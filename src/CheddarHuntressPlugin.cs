@@ -92,15 +92,15 @@ namespace CheddarHuntress
         }
         static void BodyCatalogInit()
         {
-            MethodInfo woah = typeof(SkinDef).GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo skinDefAwake = typeof(SkinDef).GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic);
             // Awake is detoured to a no-op while the skin is built, so CreateInstance does not run
             // SkinDef's own Awake on a SkinDef whose fields are still empty. The detour is removed
             // right after, so it only affects this one call.
-            HookEndpointManager.Add(woah, new Action<Action<SkinDef>, SkinDef>(Nothing));
+            HookEndpointManager.Add(skinDefAwake, new Action<Action<SkinDef>, SkinDef>(Nothing));
             AddHuntressBodyJaneDefSkin();
             // A new delegate is passed here; removal relies on HookEndpointManager matching it to
             // the one added, since both wrap the same static method.
-            HookEndpointManager.Remove(woah, new Action<Action<SkinDef>, SkinDef>(Nothing));
+            HookEndpointManager.Remove(skinDefAwake, new Action<Action<SkinDef>, SkinDef>(Nothing));
         }
 
         private sealed class FieldException : Exception
