@@ -111,26 +111,26 @@ namespace CheddarHuntress
         static void AddHuntressBodyJaneDefSkin()
         {
             string characterBodyGameObjectName = "HuntressBody";
-            string skinNameToken = "JaneDef";
+            string skinName = "JaneDef";
             try
             {
                 GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(characterBodyGameObjectName);
                 if (!bodyPrefab)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin because \"{characterBodyGameObjectName}\" doesn't exist");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin because \"{characterBodyGameObjectName}\" doesn't exist");
                     return;
                 }
                 ModelLocator component = bodyPrefab.GetComponent<ModelLocator>();
                 if (!component)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{characterBodyGameObjectName}\" because it doesn't have \"ModelLocator\" component");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{characterBodyGameObjectName}\" because it doesn't have \"ModelLocator\" component");
                     return;
                 }
                 GameObject model = component.modelTransform.gameObject;
                 ModelSkinController skinController = model ? model.GetComponent<ModelSkinController>() : null;
                 if (!skinController)
                 {
-                    InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{characterBodyGameObjectName}\" because it doesn't have \"ModelSkinController\" component");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{characterBodyGameObjectName}\" because it doesn't have \"ModelSkinController\" component");
                     return;
                 }
                 Renderer[] renderers = model.GetComponentsInChildren<Renderer>(true);
@@ -140,7 +140,7 @@ namespace CheddarHuntress
                     skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\CheddarHuntress\\Icons\\JaneDefIcon.png"); }
 
                 catch (Exception e) { throw new FieldException("Icon", e); }
-                skin.name = skinNameToken;
+                skin.name = skinName;
                 skin.nameToken = "DALVOTO_SKIN_JANEDEF_NAME";
                 skin.rootObject = model;
                 try
@@ -226,13 +226,13 @@ namespace CheddarHuntress
 
             catch (FieldException e)
             {
-                InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{characterBodyGameObjectName}\"");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{characterBodyGameObjectName}\"");
                 InstanceLogger.LogWarning($"Field causing issue: {e.Message}");
                 InstanceLogger.LogError(e.InnerException);
             }
             catch (Exception e)
             {
-                InstanceLogger.LogWarning($"Failed to add \"{skinNameToken}\" skin to \"{characterBodyGameObjectName}\"");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{characterBodyGameObjectName}\"");
                 InstanceLogger.LogError(e);
             }
         }
