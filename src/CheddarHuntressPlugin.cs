@@ -146,7 +146,7 @@ namespace CheddarHuntress
                 try
                 { skin.baseSkins = new SkinDef[]{
                     skinController.skins[0]
-                    }; } catch (Exception e) { throw new FieldException($"Base Skins", e); }
+                    }; } catch (Exception e) { throw new FieldException("Base Skins", e); }
 
 
                 try
@@ -155,7 +155,7 @@ namespace CheddarHuntress
                     // the skin is then left without an unlockable.
                     skin.unlockableDef = ContentManager.unlockableDefs.FirstOrDefault(unlDef => unlDef.cachedName == "Cheddar");
                 }
-                catch (Exception e) { throw new FieldException($"Unlockable Name", e); }
+                catch (Exception e) { throw new FieldException("Unlockable Name", e); }
 
 
                 try
@@ -164,7 +164,7 @@ namespace CheddarHuntress
                     skin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
 
                 }
-                catch (Exception e) { throw new FieldException($"Game Object Activations", e); }
+                catch (Exception e) { throw new FieldException("Game Object Activations", e); }
 
 
                 try
@@ -184,7 +184,7 @@ namespace CheddarHuntress
 
                             }.ToArray();
                 }
-                catch (Exception e) { throw new FieldException($"Renderer Infos", e); }    
+                catch (Exception e) { throw new FieldException("Renderer Infos", e); }    
 
                 try
                 {
@@ -198,20 +198,20 @@ namespace CheddarHuntress
 
                             }.ToArray();
                 }
-                catch (Exception e) { throw new FieldException($"Mesh Replacements", e); }
+                catch (Exception e) { throw new FieldException("Mesh Replacements", e); }
 
 
                 try
                 {
                     skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
                 }
-                catch (Exception e) { throw new FieldException($"Minion Skin Replacements", e); }
+                catch (Exception e) { throw new FieldException("Minion Skin Replacements", e); }
 
                 try
                 {
                     skin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
                 }
-                catch (Exception e) { throw new FieldException($"Projectile Ghost Replacements", e); }
+                catch (Exception e) { throw new FieldException("Projectile Ghost Replacements", e); }
 
 
                 // The new skin is appended at the end, so the existing skins keep their indices.
